@@ -1,0 +1,9 @@
+namespace ObreRel.ApiModels
+{
+    public class ApiResponseModel
+    {
+        public string Error { get; set; }
+
+        public string access_token { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObreRel.ApiModels
+{
+    public class SendTokenResultDto
+    {
+        public string hash { get; set; }
+    }
+
+}

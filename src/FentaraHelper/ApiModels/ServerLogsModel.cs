@@ -1,0 +1,13 @@
+namespace ObreRel.ApiModels
+{
+    public class ServerLogsModel
+    {
+        public ServerLogsDataModel data { get; set; }
+
+    }
+    public class ServerLogsDataModel
+    {
+        public string LogDownloadUrl { get; set; }
+
+    }
+}

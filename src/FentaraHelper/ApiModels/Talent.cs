@@ -1,0 +1,8 @@
+namespace ObreRel.ApiModels
+{
+    public class Talent
+    {
+        public string name { get; set; }
+        public int value { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObreRel.ApiModels
+{
+    public class TokensBalanceModel
+    {
+        public string token { get; set; }
+        public decimal balance { get; set; }
+    }
+}
