@@ -1,0 +1,6 @@
+namespace ObreRel.ApiModels.Character
+{
+    public class UpdateNftDataResponseModel : SetDynamicDataModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObreRel.ApiModels.GameEconomy
+{
+    public class GetUserSftsAndTokensDto
+    {
+        public string userId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObreRel.ApiModels.GameEconomy
+{
+    public class ManageBlockchainItemsDto : GameItemNameAmountDto
+    {
+        public string user_id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObreRel.ApiModels.GameEconomy
+{
+    public class WeaponMintResponseDto
+    {
+        public string identifier { get; set; }
+        public int nonce { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObreRel.ApiModels.GameEconomy
+{
+    public enum eEnumLendingType
+    {
+        Public,
+        Direct
+    }
+}

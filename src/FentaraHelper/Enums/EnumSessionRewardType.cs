@@ -1,0 +1,9 @@
+namespace ObreRel.Enums
+{
+    public enum EnumSessionRewardType
+    {
+        Token,
+        SecondaryCurrency,
+        Nft
+    }
+}

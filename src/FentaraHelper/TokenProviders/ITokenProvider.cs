@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace ObreRel.TokenProviders
+{
+    public interface ITokenProvider
+    {
+        Task<string> GetAccessToken(string scopes);
+
+        Task<string> ResetToken(string scopes);
+    }
+}
