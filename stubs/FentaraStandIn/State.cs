@@ -1,0 +1,46 @@
+// Stand-in state: what the seeded servers hold, changed by the calls made to them.
+using System.Text.Json;
+
+namespace FentaraStandIn;
+
+public class User
+{
+    public string Id { get; set; }
+    public string UserName { get; set; }
+    public string Email { get; set; }
+    public string Avatar { get; set; }
+    public DateTime Created { get; set; }
+    public DateTime Changed { get; set; }
+    public bool Deleted { get; set; }
+    public string Wallet { get; set; }
+    public DateTime? WalletLinked { get; set; }
+}
+
+public record Client(string Id, string Secret);
+
+public record Session(string ClientId, string UserId, string Sid, DateTime Expires);
+
+public class State
+{
+    public string Game { get; set; }
+    public List<Client> Clients { get; set; }
+    public List<User> Users { get; set; }
+
+    public Dictionary<string, Session> Tokens { get; } = new();
+    public Dictionary<string, Session> RefreshTokens { get; } = new();
+    public Dictionary<string, Session> Codes { get; } = new();
+
+    public static State Load(string path) =>
+        JsonSerializer.Deserialize<State>(File.ReadAllText(path), new JsonSerializerOptions(JsonSerializerDefaults.Web));
+
+    public Session Caller(HttpContext context)
+    {
+        var header = context.Request.Headers.Authorization.ToString();
+        return header.StartsWith("Bearer ") ? Live(header["Bearer ".Length..].Trim()) : null;
+    }
+
+    public Session Live(string token) =>
+        token != null && Tokens.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
+
+    public User UserById(string id) => Users.FirstOrDefault(u => u.Id == id);
+}
