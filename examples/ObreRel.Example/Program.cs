@@ -1,4 +1,4 @@
-// Wires the ObreRel library as a game's back end does, then signs a guest in and checks its token.
+// Wires the ObreRel library as a game's back end does, signs a guest in, checks its token and lists the PlayFab builds.
 using System;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
@@ -35,3 +35,6 @@ Console.WriteLine($"Check token: {JsonConvert.SerializeObject(check.userInfo)}")
 
 var validation = await validator.ValidateTokenInternal(refreshed.id_token, clientId, identityUrl);
 Console.WriteLine($"Validated: {validation.IsValid}, user {validation.UserId}, session {validation.Sid}");
+
+var builds = await client.GetBuildSummaries();
+Console.WriteLine($"PlayFab builds: {JsonConvert.SerializeObject(builds.data?.BuildSummaries)}");

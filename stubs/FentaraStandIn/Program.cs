@@ -23,6 +23,7 @@ public static class StandIn
         });
 
         app.MapGroup("/identity").MapIdentity(state);
+        app.MapGroup("/playfab").MapPlayFab(state);
         return app;
     }
 

@@ -25,6 +25,7 @@ public class State
     public string Game { get; set; }
     public List<Client> Clients { get; set; }
     public List<User> Users { get; set; }
+    public PlayFabTitle PlayFab { get; set; }
 
     public Dictionary<string, Session> Tokens { get; } = new();
     public Dictionary<string, Session> RefreshTokens { get; } = new();
