@@ -11,7 +11,11 @@ public static class StandIn
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         if (builder.Configuration["urls"] is null)
             builder.WebHost.UseUrls("https://127.0.0.1:5443");
-        builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+        builder.Services.ConfigureHttpJsonOptions(o =>
+        {
+            o.SerializerOptions.PropertyNamingPolicy = null;
+            o.SerializerOptions.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull;
+        });
 
         var app = builder.Build();
         var state = State.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
@@ -24,6 +28,8 @@ public static class StandIn
 
         app.MapGroup("/identity").MapIdentity(state);
         app.MapGroup("/playfab").MapPlayFab(state);
+        app.MapGame(state);
+        app.MapNftApis(state);
         return app;
     }
 

@@ -1,5 +1,6 @@
 // Stand-in state: what the seeded servers hold, changed by the calls made to them.
 using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace FentaraStandIn;
 
@@ -16,6 +17,43 @@ public class User
     public DateTime? WalletLinked { get; set; }
 }
 
+public class Character
+{
+    public string Identifier { get; set; }
+    public string Name { get; set; }
+    public string Collection { get; set; }
+    public string Url { get; set; }
+    public string Owner { get; set; }
+    public JsonElement Metadata { get; set; }
+    public JsonObject DynamicData { get; set; }
+}
+
+public class Weapon
+{
+    public string Identifier { get; set; }
+    public string Collection { get; set; }
+    public int Nonce { get; set; }
+    public string Owner { get; set; }
+    public string Rarity { get; set; }
+    public JsonObject DynamicData { get; set; }
+}
+
+public class Offer
+{
+    public int OfferId { get; set; }
+    public string NftId { get; set; }
+    public string CreatorId { get; set; }
+    public string BorrowerId { get; set; }
+    public string OfferType { get; set; }
+    public string Status { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public DateTime? UnlistedAt { get; set; }
+    public DateTime? WithdrawnAt { get; set; }
+    public DateTime? StartDate { get; set; }
+    public DateTime? DueDate { get; set; }
+    public DateTime? EndedAt { get; set; }
+}
+
 public record Client(string Id, string Secret);
 
 public record Session(string ClientId, string UserId, string Sid, DateTime Expires);
@@ -26,6 +64,9 @@ public class State
     public List<Client> Clients { get; set; }
     public List<User> Users { get; set; }
     public PlayFabTitle PlayFab { get; set; }
+    public List<Character> Characters { get; set; }
+    public List<Weapon> Weapons { get; set; }
+    public List<Offer> Offers { get; set; }
 
     public Dictionary<string, Session> Tokens { get; } = new();
     public Dictionary<string, Session> RefreshTokens { get; } = new();
@@ -44,4 +85,8 @@ public class State
         token != null && Tokens.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
 
     public User UserById(string id) => Users.FirstOrDefault(u => u.Id == id);
+
+    public Character CharacterById(string id) => Characters.FirstOrDefault(c => c.Identifier == id);
+
+    public Offer LentOut(string nftId) => Offers.FirstOrDefault(o => o.NftId == nftId && o.Status == "borrowed");
 }
