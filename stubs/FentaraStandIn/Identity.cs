@@ -37,7 +37,7 @@ public static class Identity
                 Claims = claims,
                 SigningCredentials = new SigningCredentials(Key, SecurityAlgorithms.RsaSha256),
             });
-            state.Tokens[jwt] = session;
+            state.Sessions[jwt] = session;
             return jwt;
         }
 

@@ -17,8 +17,9 @@ public static class StandIn
             o.SerializerOptions.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull;
         });
 
-        var app = builder.Build();
         var state = State.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        builder.Services.AddSingleton(state);
+        var app = builder.Build();
         var gate = new SemaphoreSlim(1);
         app.Use(async (context, next) =>
         {

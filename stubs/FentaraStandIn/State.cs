@@ -54,6 +54,31 @@ public class Offer
     public DateTime? EndedAt { get; set; }
 }
 
+public class Balance
+{
+    public int Id { get; set; }
+    public string UserId { get; set; }
+    public string Token_Id { get; set; }
+    public int Nonce { get; set; }
+    public decimal Amount { get; set; }
+    public DateTime UpdatedAt { get; set; }
+}
+
+public class Transaction
+{
+    public int Id { get; set; }
+    public string UserId { get; set; }
+    public string Token_Id { get; set; }
+    public int Nonce { get; set; }
+    public string Amount { get; set; }
+    public string TxHash { get; set; }
+    public DateTime CreatedAt { get; set; }
+}
+
+public record Token(string Identifier, string Type);
+
+public record Ban(string user_id, DateTime ban_timestamp);
+
 public record Client(string Id, string Secret);
 
 public record Session(string ClientId, string UserId, string Sid, DateTime Expires);
@@ -67,8 +92,18 @@ public class State
     public List<Character> Characters { get; set; }
     public List<Weapon> Weapons { get; set; }
     public List<Offer> Offers { get; set; }
+    public string GameWallet { get; set; }
+    public List<Token> Tokens { get; set; }
+    public List<Balance> Balances { get; set; }
+    public List<Transaction> Transactions { get; set; }
 
-    public Dictionary<string, Session> Tokens { get; } = new();
+    public List<Ban> Bans { get; } = new();
+    public Dictionary<string, JsonElement> Reports { get; } = new();
+    public HashSet<string> TransferredUuids { get; } = new();
+    public bool MintLocked { get; set; }
+    public bool CrtDecreaseLocked { get; set; }
+
+    public Dictionary<string, Session> Sessions { get; } = new();
     public Dictionary<string, Session> RefreshTokens { get; } = new();
     public Dictionary<string, Session> Codes { get; } = new();
 
@@ -82,11 +117,24 @@ public class State
     }
 
     public Session Live(string token) =>
-        token != null && Tokens.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
+        token != null && Sessions.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
 
     public User UserById(string id) => Users.FirstOrDefault(u => u.Id == id);
 
     public Character CharacterById(string id) => Characters.FirstOrDefault(c => c.Identifier == id);
+
+    public decimal Held(string userId, string token, int nonce) =>
+        Balances.FirstOrDefault(b => b.UserId == userId && b.Token_Id == token && b.Nonce == nonce)?.Amount ?? 0;
+
+    public Balance Credit(string userId, string token, int nonce, decimal amount)
+    {
+        var balance = Balances.FirstOrDefault(b => b.UserId == userId && b.Token_Id == token && b.Nonce == nonce);
+        if (balance == null)
+            Balances.Add(balance = new Balance { Id = Balances.Max(b => b.Id) + 1, UserId = userId, Token_Id = token, Nonce = nonce });
+        balance.Amount += amount;
+        balance.UpdatedAt = DateTime.UtcNow;
+        return balance;
+    }
 
     public Offer LentOut(string nftId) => Offers.FirstOrDefault(o => o.NftId == nftId && o.Status == "borrowed");
 }

@@ -21,6 +21,7 @@ public class StandInFixture : IAsyncLifetime
 
   WebApplication app;
   public string Base { get; private set; }
+  public State State => app.Services.GetService(typeof(State)) as State;
   public string Identity => Base + "/identity";
   public MemoryCache Cache { get; } = new(new MemoryCacheOptions());
   public AccessTokenProvider AccessTokens { get; private set; }
