@@ -2,7 +2,6 @@
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Microsoft.AspNetCore.Mvc;
 
 namespace FentaraStandIn;
 
@@ -16,17 +15,15 @@ public record BanRequest(List<string> users);
 
 public record Reward(string currency, decimal amount);
 
-public record RewardRequest(string user_id, string nft_id, List<Reward> rewards);
+public record RewardRequest(string user_id, List<Reward> rewards);
 
-public record TransferRequest(string uuid, string user_id, string collection, string rarity, string parent_nft_id);
-
-public record MintRequest(string uuid, string user_id, string collection, string rarity);
+public record NewItemRequest(string uuid, string user_id, string collection, string rarity);
 
 public record BurnRequest(string user_id, List<string> identifiers);
 
 public record ItemChange(string item_name, decimal amount, string user_id);
 
-public record TokenSend(string type, string token, int? amount, long? nonce);
+public record TokenSend(string token, int? amount, long? nonce);
 
 public record SendRequest(List<TokenSend> tokens, string receiver);
 
@@ -144,7 +141,7 @@ public static class Game
             currency = r.currency,
         }).ToList());
 
-        service.MapPost("/nft/transfer", (TransferRequest body) =>
+        service.MapPost("/nft/transfer", (NewItemRequest body) =>
         {
             if (!state.TransferredUuids.Add(body.uuid))
                 return Results.Conflict($"Transfer {body.uuid} was already made");
@@ -162,7 +159,7 @@ public static class Game
             return Results.Json(new { uuid = body.uuid, identifier });
         });
 
-        games.MapPost("/nfts/generate", (MintRequest body) =>
+        games.MapPost("/nfts/generate", (NewItemRequest body) =>
         {
             if (state.MintLocked)
                 return Results.StatusCode(StatusCodes.Status423Locked);

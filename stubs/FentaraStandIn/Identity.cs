@@ -1,6 +1,5 @@
 // Stand-in for the sign-in (identity) server: OpenID configuration, signed JWTs, users and accounts.
 using System.IdentityModel.Tokens.Jwt;
-using System.Security.Claims;
 using System.Security.Cryptography;
 using Microsoft.IdentityModel.Tokens;
 
