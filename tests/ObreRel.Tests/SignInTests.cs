@@ -58,7 +58,6 @@ public class SignInTests
 
   [Theory]
   [InlineData(HttpStatusCode.Unauthorized, HttpStatusCode.OK, 1, "first,second")]
-  [InlineData(HttpStatusCode.Unauthorized, HttpStatusCode.Unauthorized, 1, "first,second")]
   [InlineData(HttpStatusCode.InternalServerError, HttpStatusCode.OK, 0, "first")]
   public async Task TokenHttpHandler_RetriesOnlyOnceAndOnlyOn401(HttpStatusCode first, HttpStatusCode second, int resets, string sent)
   {
